@@ -24,7 +24,7 @@ namespace FootageVideoConverter
         public const int kLastErrorMakeImageError = -3;
         public const int kLastErrorFootageNotFound = -4;
         /// <summary>
-        /// This code sits outside the -1 to -11 run of the other codes.
+        /// This code sits outside the -1 to -12 run of the other codes.
         /// </summary>
         public const int kLastErrorRecSDKGetFrameError = -1006;
         public const int kLastErrorCompressionNotSupported = -7;
@@ -32,6 +32,7 @@ namespace FootageVideoConverter
         public const int kLastErrorStartVideoExtractError = -9;
         public const int kLastErrorInputNotReady = -10;
         public const int kLastErrorPreviewNotReady = -11;
+        public const int kLastErrorInvalidParam = -12;
 
         /// <summary>
         /// Indexing with a code missing from this table throws KeyNotFoundException, so add a
@@ -50,7 +51,8 @@ namespace FootageVideoConverter
             { Info.kLastErrorSearchByTimeError, "Search by time error."},
             { Info.kLastErrorStartVideoExtractError, "Start video extract error."},
             { Info.kLastErrorInputNotReady, "Input / output directory not ready."},
-            { Info.kLastErrorPreviewNotReady, "Preview failed."}
+            { Info.kLastErrorPreviewNotReady, "Preview failed."},
+            { Info.kLastErrorInvalidParam, "Invalid parameter."}
         };
 
         public SysState mState;

@@ -12,6 +12,25 @@ namespace REC_DLL
 		/// </summary>
 		public const string kDllName = @"\lib\REC_SDK_Footage.dll";
 
+		/// <summary>
+		/// One channel per bit of the 32-bit camera mask.
+		/// </summary>
+		public const int MAX_RAW_CHANNEL_NUM = 32;
+
+		/// <summary>
+		/// Results of the native calls, stored by ConverterEngine as Info.mLastError, so each
+		/// code is one of Info's and has its message in Info.kLastError2Msg.
+		/// </summary>
+		public static class DLL_ERR
+		{
+			public const int ok = FootageVideoConverter.Info.kLastErrorOK;
+			public const int end_of_file = FootageVideoConverter.Info.kLastErrorEndOfFootage;
+			public const int state_err = FootageVideoConverter.Info.kLastErrorInputNotReady;
+			public const int start_not_called = FootageVideoConverter.Info.kLastErrorSearchByTimeError;
+			public const int playback_not_started = FootageVideoConverter.Info.kLastErrorStartVideoExtractError;
+			public const int invalid_param = FootageVideoConverter.Info.kLastErrorInvalidParam;
+		}
+
 		public static int kVideoCompressionGarraRex = 0;
 		public static int kVideoCompressionGarraRex1 = 1;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Numerics;
 
 namespace FootageVideoConverter
@@ -52,25 +53,22 @@ namespace FootageVideoConverter
 
         public void blf_enc(ref blf_ctx c, ref ulong[] data, int blocks)
         {
-            ulong[] block = new ulong[2];
-            for (int i = 0; i < blocks; i++)
-            {
-                block[0] = data[2 * i];
-                block[1] = data[2 * i + 1];
-                encipher(c, block);
-                data[2 * i] = block[0];
-                data[2 * i + 1] = block[1];
-            }
+            eachBlock(c, data, blocks, encipher);
         }
 
         public void blf_dec(ref blf_ctx c, ref ulong[] data, int blocks)
+        {
+            eachBlock(c, data, blocks, decipher);
+        }
+
+        private static void eachBlock(blf_ctx c, ulong[] data, int blocks, Action<blf_ctx, ulong[]> cipher)
         {
             ulong[] block = new ulong[2];
             for (int i = 0; i < blocks; i++)
             {
                 block[0] = data[2 * i];
                 block[1] = data[2 * i + 1];
-                decipher(c, block);
+                cipher(c, block);
                 data[2 * i] = block[0];
                 data[2 * i + 1] = block[1];
             }

@@ -564,10 +564,10 @@ namespace FootageVideoConverter
                     // write the raw stream.
                     if (!isPreview && (isDirectWriteMode == true))
                     {
-                        // frameBuffer keeps its larger size from earlier frames, so it can be
-                        // longer than this frame's dataSize.
+                        // frameBuffer is sized to this frame's dataSize, since processPerform
+                        // appends the whole array to the raw .H264 file.
                         int bmpLen = dataSize;// is H264 Format
-                        if (frameBuffer == null || frameBuffer.Length < bmpLen)
+                        if (frameBuffer == null || frameBuffer.Length != bmpLen)
                         {
                             frameBuffer = new byte[bmpLen];
                         }
@@ -923,7 +923,10 @@ namespace FootageVideoConverter
                                         int resizeW = h * 16 / 9;
                                         int resizeH = h;
                                         Bitmap resizedBmp = new Bitmap(bmp[gIndex], new Size(resizeW, resizeH));
-                                        this.drawImgInfo(resizedBmp, frameBuffer, resizeW, resizeH, camName.ToString(), timestamp, g[gIndex], rect[gIndex]);
+                                        using (Graphics resizedG = Graphics.FromImage(resizedBmp))
+                                        {
+                                            this.drawImgInfo(resizedBmp, frameBuffer, resizeW, resizeH, camName.ToString(), timestamp, resizedG, new Rectangle(0, 0, resizeW, resizeH));
+                                        }
                                         resizedBmp.Dispose();
                                         w = resizeW;
                                         h = resizeH;
@@ -944,7 +947,10 @@ namespace FootageVideoConverter
                                         int resizeW = h * 4 / 3;
                                         int resizeH = h;
                                         Bitmap resizedBmp = new Bitmap(bmp[gIndex], new Size(resizeW, resizeH));
-                                        this.drawImgInfo(resizedBmp, frameBuffer, resizeW, resizeH, camName.ToString(), timestamp, g[gIndex], rect[gIndex]);
+                                        using (Graphics resizedG = Graphics.FromImage(resizedBmp))
+                                        {
+                                            this.drawImgInfo(resizedBmp, frameBuffer, resizeW, resizeH, camName.ToString(), timestamp, resizedG, new Rectangle(0, 0, resizeW, resizeH));
+                                        }
                                         resizedBmp.Dispose();
                                         w = resizeW;
                                         h = resizeH;

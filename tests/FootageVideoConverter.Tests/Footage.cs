@@ -17,14 +17,14 @@ namespace FootageVideoConverter.Tests
 
         public readonly string mDir;
 
-        public Footage(int seconds = 4, string password = null)
+        public Footage(int seconds = 4, string password = null, string size1 = "352x288")
         {
             mDir = NewTempDir();
             Directory.CreateDirectory(Path.Combine(mDir, "Central"));
             File.WriteAllText(Path.Combine(mDir, "Central", "SITE.DAT"), "site=" + kSite + "\n"
                 + (password != null ? "password=" + password + "\n" : "")
                 + "cam1=Front Door,0\ncam2=Back Yard,2\n");
-            Record(1, "testsrc", "352x288", kStart, seconds);
+            Record(1, "testsrc", size1, kStart, seconds);
             Record(2, "testsrc2", "320x240", kStart.AddSeconds(1), seconds);
         }
 
@@ -37,7 +37,7 @@ namespace FootageVideoConverter.Tests
         {
             string dir = Path.Combine(mDir, string.Format("CAM{0:00}", cam));
             Directory.CreateDirectory(dir);
-            Run("ffmpeg", string.Format("-v error -y -f lavfi -i {0}=size={1}:rate=25 -t {2} -c:v libx264 -pix_fmt yuv420p"
+            Run("ffmpeg", string.Format("-v error -y -f lavfi -i {0}=size={1}:rate=25 -t {2} -c:v libx264 -preset ultrafast -pix_fmt yuv420p"
                 + " -g 25 -bf 0 -x264-params repeat-headers=1 -f h264 \"{3}\"", source, size, seconds,
                 Path.Combine(dir, start.ToString("yyyyMMddHHmmss") + ".264")));
         }

@@ -188,10 +188,7 @@ namespace FootageVideoConverter
         private void updateButtons()
         {
             Info.SysState state = mEngine.getInfo().mState;
-            mFootageBrowseBtn.Enabled = state != Info.SysState.converting;
-            mOutDirBrowseBtn.Enabled = state != Info.SysState.converting;
             mPreviewBtn.Enabled = state == Info.SysState.inputReady;
-            mFastForwardBtn.Enabled = state == Info.SysState.previewing;
             mConvertBtn.Enabled = state == Info.SysState.previewing || state == Info.SysState.complete;
             mStopBtn.Enabled = state == Info.SysState.converting;
         }

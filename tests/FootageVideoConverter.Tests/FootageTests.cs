@@ -87,5 +87,20 @@ namespace FootageVideoConverter.Tests
             Assert.True(Footage.Difference(Footage.Rgb(first0), Footage.Frame(mFootage.CameraFile(1), 0), 352, new Rectangle(0, 0, 352, 288)) < 8);
             Assert.True(Footage.Difference(Footage.Rgb(first2), Footage.Frame(mFootage.CameraFile(2), 0), 320, new Rectangle(0, 0, 320, 240)) < 8);
         }
+    
+        [Fact]
+        public void ConversionIsRefusedBeforePreviewAndWithoutATimeRange()
+        {
+            DateTime begin = DateTime.MinValue, end = DateTime.MinValue;
+            ConverterEngine engine = open(ref begin, ref end);
+            engine.setOutDir(Footage.NewTempDir());
+
+            Assert.False(engine.startConvert(1000, begin, end, null, null));
+            Assert.Equal("Input / output directory not ready.", Info.kLastError2Msg[engine.getLastError()]);
+
+            Assert.True(engine.preparePreview());
+            Assert.False(engine.startConvert(1000, DateTime.MinValue, end, null, null));
+            Assert.Equal("Invalid parameter.", Info.kLastError2Msg[engine.getLastError()]);
+        }
     }
 }

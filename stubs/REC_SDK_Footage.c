@@ -52,7 +52,6 @@ typedef struct {
 } camera_t;
 
 typedef struct {
-    char setting_path[1024];
     char recording_path[1024];
     int opened;
     char site[128];
@@ -240,10 +239,7 @@ static char *trim(char *text)
 
 void *new_instance(const char *setting_path)
 {
-    rec_t *rec = calloc(1, sizeof(rec_t));
-    if (rec)
-        to_slashes(rec->setting_path, setting_path, sizeof(rec->setting_path));
-    return rec;
+    return calloc(1, sizeof(rec_t));
 }
 
 void delete_instance(void *handle)

@@ -17,7 +17,7 @@ namespace FootageVideoConverter
         /// The boxes start as the hexadecimal digits of pi after the point: 18 words of P, then
         /// 4 x 256 words of S.
         /// </summary>
-        private static uint[] sPiWords;
+        private static readonly uint[] sPiWords = piWords();
 
         public void blf_key(ref blf_ctx c, ref byte[] k, uint len)
         {
@@ -108,16 +108,15 @@ namespace FootageVideoConverter
 
         private static void initState(blf_ctx c)
         {
-            uint[] words = piWords();
             for (int i = 0; i < kRounds + 2; i++)
             {
-                c.P[i] = words[i];
+                c.P[i] = sPiWords[i];
             }
             for (int i = 0; i < 4; i++)
             {
                 for (int n = 0; n < 256; n++)
                 {
-                    c.S[i][n] = words[kRounds + 2 + i * 256 + n];
+                    c.S[i][n] = sPiWords[kRounds + 2 + i * 256 + n];
                 }
             }
         }
@@ -128,25 +127,18 @@ namespace FootageVideoConverter
         /// </summary>
         private static uint[] piWords()
         {
-            lock (typeof(Blowfish))
+            int count = kRounds + 2 + 4 * 256;
+            int bits = count * 32 + 64;
+            BigInteger one = BigInteger.One << bits;
+            BigInteger pi = 16 * atanInverse(5, one) - 4 * atanInverse(239, one);
+            BigInteger fraction = (pi - 3 * one) >> 64;
+            uint[] words = new uint[count];
+            for (int i = count - 1; i >= 0; i--)
             {
-                if (sPiWords == null)
-                {
-                    int count = kRounds + 2 + 4 * 256;
-                    int bits = count * 32 + 64;
-                    BigInteger one = BigInteger.One << bits;
-                    BigInteger pi = 16 * atanInverse(5, one) - 4 * atanInverse(239, one);
-                    BigInteger fraction = (pi - 3 * one) >> 64;
-                    uint[] words = new uint[count];
-                    for (int i = count - 1; i >= 0; i--)
-                    {
-                        words[i] = (uint)(fraction & kWordMask);
-                        fraction >>= 32;
-                    }
-                    sPiWords = words;
-                }
-                return sPiWords;
+                words[i] = (uint)(fraction & kWordMask);
+                fraction >>= 32;
             }
+            return words;
         }
 
         private static BigInteger atanInverse(int x, BigInteger one)

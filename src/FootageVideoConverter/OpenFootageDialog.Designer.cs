@@ -373,7 +373,7 @@ namespace FootageVideoConverter
 
                     for (int i = 0; i < dirs.Length; i++)
                     {
-                        if (dirs[i] != "")
+                        if (dirs[i] != "" || i == 0)
                         {
                             remainDir += dirs[i] + (Path.DirectorySeparatorChar);
                             openBranch(remainDir, true);

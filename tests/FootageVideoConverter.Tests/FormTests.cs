@@ -95,6 +95,31 @@ namespace FootageVideoConverter.Tests
             }
         }
 
+        [Fact]
+        public void FootageDialogOpensAGivenOrTypedFolder()
+        {
+            Footage footage = new Footage(1);
+            string plain = Footage.NewTempDir();
+            using (OpenFootageDialog dialog = new OpenFootageDialog(footage.mDir + "/"))
+            {
+                dialog.Show();
+                TreeView tree = find<TreeView>(dialog, "mFileTv");
+                Button selectBtn = find<Button>(dialog, "mSelectBtn");
+                Assert.Equal(footage.mDir + "/", (string)tree.SelectedNode.Tag);
+                Assert.True(selectBtn.Enabled);
+
+                select(dialog, plain);
+                Assert.False(selectBtn.Enabled);
+
+                TextBox folderTb = find<TextBox>(dialog, "mCurDirTb");
+                folderTb.Text = footage.mDir + "/";
+                typeof(Control).GetMethod("OnKeyPress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(folderTb, new object[] { new KeyPressEventArgs('\r') });
+                Assert.Equal(footage.mDir + "/", (string)tree.SelectedNode.Tag);
+                Assert.True(selectBtn.Enabled);
+            }
+        }
+
         [Theory]
         [InlineData(false, false, Info.kLastErrorOK, "Process finished!")]
         [InlineData(true, true, Info.kLastErrorDecodeError, "User terminate the process!")]

@@ -52,7 +52,6 @@ typedef struct {
 } camera_t;
 
 typedef struct {
-    char recording_path[1024];
     int opened;
     char site[128];
     char **files;
@@ -131,10 +130,8 @@ static void format_sdk_time(int64_t ms, char *out, int size)
     time_t seconds = (time_t)(ms / 1000);
     struct tm tm;
     gmtime_r(&seconds, &tm);
-    char text[32];
-    strftime(text, sizeof(text), "%H:%M:%S %d/%m/%Y", &tm);
     if (out && size > 0)
-        snprintf(out, size, "%s", text);
+        strftime(out, size, "%H:%M:%S %d/%m/%Y", &tm);
 }
 
 static int add_frame(camera_t *cam, const frame_t *frame)
@@ -255,13 +252,10 @@ char *get_version(void)
     return strdup("REC_SDK_Footage stand-in 1.0");
 }
 
+/* The folder the recorder records into: playback never reads it. */
 int set_recording_path_name(void *handle, const char *path_name)
 {
-    rec_t *rec = handle;
-    if (!rec)
-        return DLL_INVALID_PARAM;
-    to_slashes(rec->recording_path, path_name, sizeof(rec->recording_path));
-    return DLL_OK;
+    return handle ? DLL_OK : DLL_INVALID_PARAM;
 }
 
 int remove_all_drive(void *handle)

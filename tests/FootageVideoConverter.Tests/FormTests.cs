@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -113,7 +114,7 @@ namespace FootageVideoConverter.Tests
 
                 TextBox folderTb = find<TextBox>(dialog, "mCurDirTb");
                 folderTb.Text = footage.mDir + "/";
-                typeof(Control).GetMethod("OnKeyPress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(folderTb, new object[] { new KeyPressEventArgs('\r') });
                 Assert.Equal(footage.mDir + "/", (string)tree.SelectedNode.Tag);
                 Assert.True(selectBtn.Enabled);

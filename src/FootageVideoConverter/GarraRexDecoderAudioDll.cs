@@ -10,7 +10,7 @@ namespace FootageVideoConverter
         /// <summary>
         /// This is the same native library as the video wrapper, so keep both paths identical.
         /// </summary>
-        const String kDllName = "\\lib\\GarraRex_Decoder_Dll.dll";
+        const String kDllName = "lib\\GarraRex_Decoder_Dll.dll";
         long mHandle;
 
         [DllImportAttribute(kDllName, EntryPoint = "getVersion")]

@@ -10,7 +10,7 @@ namespace FootageVideoConverter
         /// <summary>
         /// The audio wrapper loads the same native library, so keep both paths identical.
         /// </summary>
-        const String kDllName = "\\lib\\GarraRex_Decoder_Dll.dll";
+        const String kDllName = "lib\\GarraRex_Decoder_Dll.dll";
         long mHandle;
 
         [DllImportAttribute(kDllName, EntryPoint = "getVersion")]

@@ -7,10 +7,9 @@ namespace REC_DLL
 	internal class RecDllWrapper
 	{
 		/// <summary>
-		/// This path has a leading backslash and no drive letter, so Windows resolves it from the
-		/// root of the current drive, not from the executable's folder.
+		/// A relative path, so the library is looked up in lib beside the executable.
 		/// </summary>
-		public const string kDllName = @"\lib\REC_SDK_Footage.dll";
+		public const string kDllName = @"lib\REC_SDK_Footage.dll";
 
 		/// <summary>
 		/// One channel per bit of the 32-bit camera mask.

@@ -9,7 +9,7 @@ namespace VideoDecoder
     /// </summary>
     class SvcWrapper
     {
-        public const String kDllName = "\\lib\\VideoDecorder.dll";
+        public const String kDllName = "lib\\VideoDecorder.dll";
 
         /// <summary>
         /// Buffer sizes follow bytes per pixel: 640x480 needs 921,600 bytes for BGR (3), 1,228,800

@@ -9,7 +9,7 @@ namespace VideoEncoder
     /// </summary>
     class VideoEncoderWrapper
     {
-        public const String kDllName = "\\lib\\VideoEncoder.dll";
+        public const String kDllName = "lib\\VideoEncoder.dll";
 
         [DllImport(VideoEncoderWrapper.kDllName, EntryPoint = "EncNew")]
         static extern IntPtr EncNew();

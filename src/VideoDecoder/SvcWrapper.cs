@@ -26,19 +26,19 @@ namespace VideoDecoder
         static extern void SvcDelete(IntPtr handle);
 
         [DllImport(SvcWrapper.kDllName, EntryPoint = "SvcReset")]
-        static extern int SvcReset(IntPtr handle);
+        static extern int SvcReset(HandleRef handle);
 
         [DllImport(SvcWrapper.kDllName, EntryPoint = "SvcSetSize")]
-        static extern int SvcSetSize(IntPtr handle, int w, int h);
+        static extern int SvcSetSize(HandleRef handle, int w, int h);
 
         [DllImport(SvcWrapper.kDllName, EntryPoint = "SvcDecode")]
-        static extern int SvcDecode(IntPtr handle, IntPtr compDataHandle, int compDataLen);
+        static extern int SvcDecode(HandleRef handle, IntPtr compDataHandle, int compDataLen);
 
         [DllImport(SvcWrapper.kDllName, EntryPoint = "SvcMakeImageToBuffer")]
-        static extern int SvcMakeImageToBuffer(IntPtr handle, int mode, byte[] outImgBuffer, int outImgSize, ref int outW, ref int outH);
+        static extern int SvcMakeImageToBuffer(HandleRef handle, int mode, byte[] outImgBuffer, int outImgSize, ref int outW, ref int outH);
 
         [DllImport(SvcWrapper.kDllName, EntryPoint = "SvcMakeImageToHandle")]
-        static extern int SvcMakeImageToHandle(IntPtr handle, int mode, Int64 outImgHandle, int outImgSize, ref int outW, ref int outH);
+        static extern int SvcMakeImageToHandle(HandleRef handle, int mode, Int64 outImgHandle, int outImgSize, ref int outW, ref int outH);
 
         private IntPtr mHandle = (IntPtr)0;
 
@@ -59,26 +59,27 @@ namespace VideoDecoder
         }
 
         /// <summary>
-        /// These calls pass mHandle without checking it, even when it is zero.
+        /// These calls pass mHandle without checking it, even when it is zero. The HandleRef keeps
+        /// this wrapper, and so its handle, from being finalized while a call runs.
         /// </summary>
         public int reset()
         {
-            return SvcReset(mHandle);
+            return SvcReset(new HandleRef(this, mHandle));
         }
 
         public int setSize(int w, int h)
         {
-            return SvcSetSize(mHandle, w, h);
+            return SvcSetSize(new HandleRef(this, mHandle), w, h);
         }
 
         public int decode(IntPtr compDataHandle, int compDataLen)
         {
-            return SvcDecode(mHandle, compDataHandle, compDataLen);
+            return SvcDecode(new HandleRef(this, mHandle), compDataHandle, compDataLen);
         }
 
         public int makeImageToBuffer( int imgMode, byte[] outImgBuffer, int outImgSize, ref int outW, ref int outH )
         {
-            return SvcMakeImageToBuffer(mHandle, imgMode, outImgBuffer, outImgSize, ref outW, ref outH);
+            return SvcMakeImageToBuffer(new HandleRef(this, mHandle), imgMode, outImgBuffer, outImgSize, ref outW, ref outH);
         }
 
         /// <summary>
@@ -86,7 +87,7 @@ namespace VideoDecoder
         /// </summary>
         public int makeImageToHandle(int imgMode, Int64 outImgHandle, int outImgSize, ref int outW, ref int outH)
         {
-            return SvcMakeImageToHandle(mHandle, imgMode, outImgHandle, outImgSize, ref outW, ref outH);
+            return SvcMakeImageToHandle(new HandleRef(this, mHandle), imgMode, outImgHandle, outImgSize, ref outW, ref outH);
         }
     }
 }

@@ -225,6 +225,7 @@ namespace FootageVideoConverter
             if (ret_val != RecDllWrapper.DLL_ERR.ok)
             {
                 this.setLastError((int)RecDllWrapper.DLL_ERR.start_not_called);
+                return false;
             }
             ret_val = mRecDllWrapper.startPlayback();
             if (ret_val != RecDllWrapper.DLL_ERR.ok)
@@ -311,10 +312,10 @@ namespace FootageVideoConverter
             stopAndWaitProcessThread();
             mProcessThread = new Thread(this.processPerform);
             mProcessAlive = true;
-            mProcessThread.Start();
-            // The state is set to converting only after the thread starts, so a very short
-            // conversion can reach complete before this line runs.
+            // The state is set to converting before the thread starts, so a very short
+            // conversion's complete state is not overwritten.
             this.setState(Info.SysState.converting);
+            mProcessThread.Start();
             return true;
         }
         /// <summary>
@@ -439,12 +440,14 @@ namespace FootageVideoConverter
                 ret_val = this.mRecDllWrapper.getFastFrameInfoEx(this.mAvInfo, siteName, 100, pSiteName, ref retLen, ref id, ref streamSN, ref dimenDecoded, ref motionDetection, ref dataCompress, ref v, ref m, ref d, ref hh, ref mm, ref ss, ref ms, ref alarmEvents, ref triggeredAlarmEvents, ref alarmTamperEvents, ref triggeredAlarmTamperEvents, ref motionEvents, ref triggeredMotionEvents, ref videoLossEvents, ref triggeredVideoLossEvents, ref eventRemarks, ref otherRemarks, ref extraInfo1, ref extraInfo2, ref extraInfo3, ref videoFlag, ref codec, ref dataSize, ref extraInfo4, ref extraInfo5);
                 if (ret_val == RecDllWrapper.DLL_ERR.end_of_file)
                 {
+                    REC_DLL.RecDllWrapper.delete_buffer(pSiteName);
                     return RecDllWrapper.DLL_ERR.end_of_file;
                 }
                 // id indexes every per-channel array, so it must be range-checked before any
                 // buffer is touched. A negative dataSize is rejected here as well.
                 if (id >= RecDllWrapper.MAX_RAW_CHANNEL_NUM || dataSize < 0)
                 {
+                    REC_DLL.RecDllWrapper.delete_buffer(pSiteName);
                     return -1006;
                 }
                 // The per-channel compressed buffer only grows. A smaller frame reuses the
@@ -479,9 +482,11 @@ namespace FootageVideoConverter
                 }
                 else if (ret_val == RecDllWrapper.DLL_ERR.end_of_file)
                 {
+                    REC_DLL.RecDllWrapper.delete_buffer(pSiteName);
                     return RecDllWrapper.DLL_ERR.end_of_file;
                 }
             }
+            REC_DLL.RecDllWrapper.delete_buffer(pSiteName);
 
             if (ret_val != RecDllWrapper.DLL_ERR.ok || id < 0 || id >= RecDllWrapper.MAX_RAW_CHANNEL_NUM)
             {
@@ -718,15 +723,14 @@ namespace FootageVideoConverter
                 {
                     this.setLastError((int)RecDllWrapper.DLL_ERR.start_not_called);
                     // If playback cannot be requested for this camera, that camera is skipped. A
-                    // failure in startPlayback instead returns without setting the complete state
-                    // and without calling mOnConvertDone.
+                    // failure in startPlayback instead ends the conversion with that error.
                     continue;
                 }
                 ret_val = mRecDllWrapper.startPlayback();
                 if (ret_val != RecDllWrapper.DLL_ERR.ok)
                 {
                     this.setLastError((int)RecDllWrapper.DLL_ERR.playback_not_started);
-                    return;
+                    break;
                 }
                 this.setLastError((int)RecDllWrapper.DLL_ERR.ok);
                 int duration = (int)(mInfo.mEndTime.Subtract(mInfo.mBeginTime).TotalSeconds);
@@ -783,9 +787,9 @@ namespace FootageVideoConverter
                                         ref otherRemarks,
                                         mInfo.mBeginTime,
                                         mInfo.mEndTime);
-                    // Frames from channels outside this pass's mask are dropped before their
-                    // result is looked at.
-                    if ((camBit & (1 << id)) == 0 )
+                    // Frames from channels outside this pass's mask are dropped; end of file and
+                    // errors are handled below whatever id holds.
+                    if (ret_val == RecDllWrapper.DLL_ERR.ok && (camBit & (1 << id)) == 0 )
                     {
                         continue;
                     }
@@ -816,7 +820,7 @@ namespace FootageVideoConverter
                             // that folder already exists.
                             if (outAviDir == "")
                             {
-                                String csvTime = beginTime.ToString("yyyy-MM-dd_hh.mm");
+                                String csvTime = beginTime.ToString("yyyy-MM-dd_HH.mm");
                                 if (m_isConsole == true)
                                     outAviDir = this.prepareOutAviDir("");
                                 else

@@ -31,7 +31,10 @@ namespace FootageVideoConverter.Tests
             int face = 124, plate = face + 340;
             BitConverter.GetBytes(42).CopyTo(frame, face);
             BitConverter.GetBytes((short)30).CopyTo(frame, face + 10);
-            byte[] text = Encoding.UTF8.GetBytes("ABC123");
+            Encoding.UTF8.GetBytes("Chan Tai Man").CopyTo(frame, face + 12);
+            Encoding.UTF8.GetBytes("A123456").CopyTo(frame, face + 140);
+            Encoding.UTF8.GetBytes("91234567").CopyTo(frame, face + 268);
+            byte[] text = Encoding.Unicode.GetBytes("ABC123");
             BitConverter.GetBytes((short)text.Length).CopyTo(frame, plate);
             text.CopyTo(frame, plate + 4);
             json.CopyTo(frame, plate + 44);
@@ -52,6 +55,7 @@ namespace FootageVideoConverter.Tests
             Assert.Equal(101, info.UnPacket(frame, frame.Length));
             Assert.Equal(42, info.mFace_info[0].mFaceID);
             Assert.Equal(30, info.mFace_info[0].mAge);
+            Assert.Equal("Chan Tai Man A123456 91234567", info.mFace_info[0].mName + " " + info.mFace_info[0].mNumber + " " + info.mFace_info[0].mTel);
             Assert.Equal("ABC123", info.mANPR_info[0].mData);
             Assert.Equal("{\"cam\":1}", info.mJSON_data);
             Assert.Equal(frame.Length - 104, info.GetFooterSize());

@@ -284,13 +284,12 @@ namespace FootageVideoConverter.Face
                 index += SHORT_SIZE;
                 info.mAge = BitConverter.ToInt16(frame_buf, index);
                 index += SHORT_SIZE;
-                // BitConverter.ToString gives hyphen-separated hex pairs such as "41-42", not
-                // decoded text.
-                info.mName = BitConverter.ToString(frame_buf, index, 128);
+                // Each text field is NUL-padded to its fixed size and read up to the first NUL.
+                info.mName = Encoding.UTF8.GetString(frame_buf, index, 128).Split('\0')[0];
                 index += 128;
-                info.mNumber = BitConverter.ToString(frame_buf, index, 128);
+                info.mNumber = Encoding.UTF8.GetString(frame_buf, index, 128).Split('\0')[0];
                 index += 128;
-                info.mTel = BitConverter.ToString(frame_buf, index, 64);
+                info.mTel = Encoding.UTF8.GetString(frame_buf, index, 64).Split('\0')[0];
                 mFace_info.Add(info);
                 // Advances by the size declared in the footer, not by the 340 used in
                 // GetFooterSize.
@@ -318,8 +317,8 @@ namespace FootageVideoConverter.Face
                 }
                 byte[] temp_data = new byte[info.mByteLen];
                 Array.Copy(frame_buf, index, temp_data, 0, info.mByteLen);
-                // Decoded as UTF-8 from mByteLen bytes; mCharLen is stored but not used.
-                info.mData = Encoding.UTF8.GetString(temp_data);
+                // Decoded as UTF-16 from mByteLen bytes; mCharLen is stored but not used.
+                info.mData = Encoding.Unicode.GetString(temp_data);
 
                 mANPR_info.Add(info);
                 nextSize += (int)mInfo.mANPRInfoSize;

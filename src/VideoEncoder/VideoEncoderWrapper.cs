@@ -6,6 +6,7 @@ namespace VideoEncoder
     /// <summary>
     /// Owns one native encoder handle created in the constructor. There is no Dispose, so the
     /// handle is released only when the finalizer runs; close() ends the file written since init.
+    /// As in SvcWrapper, the calls pass a HandleRef so the wrapper is not finalized during one.
     /// </summary>
     class VideoEncoderWrapper
     {
@@ -18,13 +19,13 @@ namespace VideoEncoder
         static extern void EncDelete(IntPtr handle);
 
         [DllImport(VideoEncoderWrapper.kDllName, EntryPoint = "EncInit")]
-        static extern int EncInit(IntPtr handle, string path, int w, int h, int fps, int bitrate, int gop, int isDirectWrite, int format);
+        static extern int EncInit(HandleRef handle, string path, int w, int h, int fps, int bitrate, int gop, int isDirectWrite, int format);
 
         [DllImport(VideoEncoderWrapper.kDllName, EntryPoint = "EncWriteVideoFrame")]
-        static extern int EncWriteVideoFrame(IntPtr handle, byte[] buffer, int length, int format, int w, int h);
+        static extern int EncWriteVideoFrame(HandleRef handle, byte[] buffer, int length, int format, int w, int h);
 
         [DllImport(VideoEncoderWrapper.kDllName, EntryPoint = "EncClose")]
-        static extern int EncClose(IntPtr handle);
+        static extern int EncClose(HandleRef handle);
 
         private IntPtr mHandle = (IntPtr)0;
 
@@ -47,12 +48,12 @@ namespace VideoEncoder
         /// </summary>
         public int init(string path, int w, int h, int fps, int bitrate, int gop, bool isDirectWrite, int format)
         {
-            return EncInit(mHandle, path, w, h, fps, bitrate, gop, isDirectWrite ? 1 : 0, format);
+            return EncInit(new HandleRef(this, mHandle), path, w, h, fps, bitrate, gop, isDirectWrite ? 1 : 0, format);
         }
 
         public int writeVideoFrame(byte[] buffer, int length, int format, int w, int h)
         {
-            return EncWriteVideoFrame(mHandle, buffer, length, format, w, h);
+            return EncWriteVideoFrame(new HandleRef(this, mHandle), buffer, length, format, w, h);
         }
 
         /// <summary>
@@ -60,7 +61,7 @@ namespace VideoEncoder
         /// </summary>
         public int close()
         {
-            return EncClose(mHandle);
+            return EncClose(new HandleRef(this, mHandle));
         }
     }
 }

@@ -59,8 +59,8 @@ namespace FootageVideoConverter {
                 cTimeInfo += ts.Seconds + "s";
             }
             addSummary("Process time:", cTimeInfo);
-            addSummary("Video begin:", EnvironmentManager.CovertDateTimeToSDKDateTimeString(info.mResultBegin));
-            addSummary("Video end:", EnvironmentManager.CovertDateTimeToSDKDateTimeString(info.mResultEnd));
+            addSummary("Video begin:", EnvironmentManager.ConvertDateTimeToSDKDateTimeString(info.mResultBegin));
+            addSummary("Video end:", EnvironmentManager.ConvertDateTimeToSDKDateTimeString(info.mResultEnd));
             addSummary("Total converted video:", info.mResultConvertedNum.ToString());
         }
         /// <summary>

@@ -221,7 +221,7 @@ namespace FootageVideoConverter
 
             // UInt16.MaxValue selects every channel for preview. The end is passed one minute
             // later than mEndTime.
-            int ret_val = mRecDllWrapper.PlayByTimeWithNoSpeed("", EnvironmentManager.CovertDateTimeToRECSDKDateTimeString(mInfo.mBeginTime), EnvironmentManager.CovertDateTimeToRECSDKDateTimeString(mInfo.mEndTime.AddMinutes(1)), UInt16.MaxValue);
+            int ret_val = mRecDllWrapper.PlayByTimeWithNoSpeed("", EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(mInfo.mBeginTime), EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(mInfo.mEndTime.AddMinutes(1)), UInt16.MaxValue);
             if (ret_val != RecDllWrapper.DLL_ERR.ok)
             {
                 this.setLastError((int)RecDllWrapper.DLL_ERR.start_not_called);
@@ -717,7 +717,7 @@ namespace FootageVideoConverter
                 // Start and end are truncated to the minute. The end is passed one minute later so
                 // the whole last minute is read, and getOneFrame cuts off frames at mEndTime
                 // itself.
-                ret_val = mRecDllWrapper.PlayByTimeWithNoSpeed("", EnvironmentManager.CovertDateTimeToRECSDKDateTimeString(mInfo.mBeginTime), EnvironmentManager.CovertDateTimeToRECSDKDateTimeString(mInfo.mEndTime.AddMinutes(1)), camBit);
+                ret_val = mRecDllWrapper.PlayByTimeWithNoSpeed("", EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(mInfo.mBeginTime), EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(mInfo.mEndTime.AddMinutes(1)), camBit);
 
                 if (ret_val != RecDllWrapper.DLL_ERR.ok)
                 {
@@ -1224,7 +1224,7 @@ namespace FootageVideoConverter
             {
                 bigfont = kOsdFontSmall;
             }
-            SizeF drawtime = g.MeasureString(EnvironmentManager.CovertDateTimeToSDKDateTimeString(time), bigfont);
+            SizeF drawtime = g.MeasureString(EnvironmentManager.ConvertDateTimeToSDKDateTimeString(time), bigfont);
             SizeF drawname = g.MeasureString(name, bigfont);
             float tw = w - kOsdTimeRPos - drawtime.Width;
             float th = h - kOsdTimeBPos - drawtime.Height;
@@ -1236,7 +1236,7 @@ namespace FootageVideoConverter
             g.InterpolationMode = InterpolationMode.HighQualityBicubic;
             g.PixelOffsetMode = PixelOffsetMode.HighQuality;
             g.FillRectangle(kSemiTransBrush, rectTime);
-            g.DrawString(EnvironmentManager.CovertDateTimeToSDKDateTimeString(time), bigfont, Brushes.Black, rectTime);
+            g.DrawString(EnvironmentManager.ConvertDateTimeToSDKDateTimeString(time), bigfont, Brushes.Black, rectTime);
             g.FillRectangle(kSemiTransBrush, rectName);
             g.DrawString(name, bigfont, Brushes.Black, rectName);
             g.Flush();
@@ -1256,7 +1256,7 @@ namespace FootageVideoConverter
             {
                 bigfont = kOsdFontSmall;
             }
-            SizeF drawtime = g.MeasureString(EnvironmentManager.CovertDateTimeToSDKDateTimeString(time), bigfont);
+            SizeF drawtime = g.MeasureString(EnvironmentManager.ConvertDateTimeToSDKDateTimeString(time), bigfont);
             SizeF drawname = g.MeasureString(name, bigfont);
             g.SmoothingMode = SmoothingMode.AntiAlias;
             g.InterpolationMode = InterpolationMode.HighQualityBicubic;
@@ -1267,7 +1267,7 @@ namespace FootageVideoConverter
             float th = h - kOsdTimeBPos - drawtime.Height;
             RectangleF rectTime = new RectangleF(tw, th, drawtime.Width, drawtime.Height);
             g.FillRectangle(kSemiTransBrush, rectTime);
-            g.DrawString(EnvironmentManager.CovertDateTimeToSDKDateTimeString(time), bigfont, Brushes.Black, rectTime);
+            g.DrawString(EnvironmentManager.ConvertDateTimeToSDKDateTimeString(time), bigfont, Brushes.Black, rectTime);
 
             float nw = kOsdNameLPos;
             float nh = h - kOsdNameBPos - drawname.Height;

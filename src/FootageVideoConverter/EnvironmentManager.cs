@@ -36,7 +36,7 @@ namespace FootageVideoConverter
 
         /// <summary>
         /// Reads fixed positions of "HH:mm:ss dd/MM/yyyy", the layout written by
-        /// CovertDateTimeToRECSDKDateTimeString. The separators are not checked.
+        /// ConvertDateTimeToRECSDKDateTimeString. The separators are not checked.
         /// </summary>
         public static DateTime ConvertDateTimeStringToDateTime(string inputValue,string dateTimeFormat)
         {
@@ -75,14 +75,14 @@ namespace FootageVideoConverter
             }
         }
 
-        public static string CovertDateTimeToSDKDateTimeString(DateTime inputValue)
+        public static string ConvertDateTimeToSDKDateTimeString(DateTime inputValue)
         {
 
             // Invariant culture keeps '/' and ':' literal whatever the user's locale.
             return inputValue.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
-        public static string CovertDateTimeToRECSDKDateTimeString(DateTime inputValue)
+        public static string ConvertDateTimeToRECSDKDateTimeString(DateTime inputValue)
         {
 
             return inputValue.ToString("HH:mm:ss dd/MM/yyyy", CultureInfo.InvariantCulture);

@@ -164,7 +164,7 @@ namespace FootageVideoConverter
             this.BeginInvoke((MethodInvoker)delegate
             {
                 mProgressBar.Value = Math.Max(0, Math.Min(100, progress));
-                mStatusLb.Text = progress + "%   " + EnvironmentManager.CovertDateTimeToSDKDateTimeString(time)
+                mStatusLb.Text = progress + "%   " + EnvironmentManager.ConvertDateTimeToSDKDateTimeString(time)
                     + "   " + fps.ToString("0.0") + " fps   Camera " + (cam_id + 1);
             });
         }

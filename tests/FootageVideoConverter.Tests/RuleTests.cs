@@ -98,9 +98,9 @@ namespace FootageVideoConverter.Tests
             Assert.Equal(DateTime.MinValue, Tools.DateTimeParse("2026/12/13 09:05"));
             Assert.Equal(DateTime.MinValue, Tools.DateTimeParse("2026/13/13 09:05:07"));
 
-            Assert.Equal("13/12/2026 09:05:07", EnvironmentManager.CovertDateTimeToSDKDateTimeString(time));
+            Assert.Equal("13/12/2026 09:05:07", EnvironmentManager.ConvertDateTimeToSDKDateTimeString(time));
             Assert.Equal(time, EnvironmentManager.ConvertDateTimeStringToDateTime(
-                EnvironmentManager.CovertDateTimeToRECSDKDateTimeString(time), Global.REC_SDK_DATE_TIME_FORMAT));
+                EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(time), Global.REC_SDK_DATE_TIME_FORMAT));
             Assert.Equal(new DateTime(2026, 12, 13, 9, 5, 0), EnvironmentManager.RemoveSec(time.AddMilliseconds(900)));
             DateTime now = EnvironmentManager.ConvertDateTimeStringToDateTime("09:05", Global.REC_SDK_DATE_TIME_FORMAT);
             Assert.True(Math.Abs((now - DateTime.Now).TotalSeconds) < 5);

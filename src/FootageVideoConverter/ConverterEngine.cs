@@ -199,8 +199,8 @@ namespace FootageVideoConverter
             mRecDllWrapper.requestRecordingLogRange("", beginTimeStr, beginTimeStr.Capacity, endTimeStr, endTimeStr.Capacity);
             // The library returns text as "HH:mm:ss dd/MM/yyyy" within 30 characters. Both times
             // stay DateTime.MinValue until this call.
-            mInfo.mBeginTime = beginTime = EnvironmentManager.ConvertDateTimeStringToDateTime(beginTimeStr.ToString(), "HH:mm:ss dd/MM/yyyy");
-            mInfo.mEndTime = endTime = EnvironmentManager.ConvertDateTimeStringToDateTime(endTimeStr.ToString(), "HH:mm:ss dd/MM/yyyy");
+            mInfo.mBeginTime = beginTime = EnvironmentManager.ConvertDateTimeStringToDateTime(beginTimeStr.ToString(), Global.REC_SDK_DATE_TIME_FORMAT);
+            mInfo.mEndTime = endTime = EnvironmentManager.ConvertDateTimeStringToDateTime(endTimeStr.ToString(), Global.REC_SDK_DATE_TIME_FORMAT);
 
             return true;
         }
@@ -240,8 +240,7 @@ namespace FootageVideoConverter
         {
             if (mInfo.mState != Info.SysState.previewing)
             {
-                // -11 marks a preview frame requested outside the previewing state.
-                this.setLastError(-11);
+                this.setLastError(Info.kLastErrorPreviewNotReady);
                 return null;
             }
             UInt16 id = 0;
@@ -448,7 +447,7 @@ namespace FootageVideoConverter
                 if (id >= RecDllWrapper.MAX_RAW_CHANNEL_NUM || dataSize < 0)
                 {
                     REC_DLL.RecDllWrapper.delete_buffer(pSiteName);
-                    return -1006;
+                    return Info.kLastErrorRecSDKGetFrameError;
                 }
                 // The per-channel compressed buffer only grows. A smaller frame reuses the
                 // existing buffer, and a larger one frees it and allocates exactly dataSize bytes.
@@ -490,7 +489,7 @@ namespace FootageVideoConverter
 
             if (ret_val != RecDllWrapper.DLL_ERR.ok || id < 0 || id >= RecDllWrapper.MAX_RAW_CHANNEL_NUM)
             {
-                return -1006;
+                return Info.kLastErrorRecSDKGetFrameError;
             }
             else
             {
@@ -521,7 +520,7 @@ namespace FootageVideoConverter
                     retB = RecDllWrapper.mode2Res(dimenDecoded, ref resX, ref resY);
                     if (!retB)
                     {
-                        return -1;
+                        return Info.kLastErrorUnknownResolution;
                     }
                     VideoDecoder.SvcWrapper svcV2 = null;
                     svcV2 = this.mSvcWrappers[id];
@@ -536,10 +535,10 @@ namespace FootageVideoConverter
                     {
                         frameBuffer = new byte[bmpLen];
                     }
-                    ret_val = svcV2.makeImageToBuffer(0, frameBuffer, frameBuffer.Length, ref w, ref h);
+                    ret_val = svcV2.makeImageToBuffer(VideoDecoder.SvcWrapper.kImgModeBGR, frameBuffer, frameBuffer.Length, ref w, ref h);
                     if (ret_val != 1)
                     {
-                        return -3;
+                        return Info.kLastErrorMakeImageError;
                     }
                 }
                 else if (codec == 2 || codec == 4)// h264 3g
@@ -609,7 +608,7 @@ namespace FootageVideoConverter
                         // frame is dropped and reading continues.
                         if (ret_val <= 0)
                         {
-                            return -2;
+                            return Info.kLastErrorDecodeError;
                         }
                         int bmpLen = resX * resY * 4;
                         if (frameBuffer == null || frameBuffer.Length < bmpLen)
@@ -632,7 +631,7 @@ namespace FootageVideoConverter
                         ret_val = teledec2.GetVideo((long)(IntPtr)mTempBuffer, ref w, ref h, frameBuffer.Length, ref bmpLen, false, (isDirectWriteMode == true) ? outputVideoFormatForH264 : kSMACMConvertFormat);
                         if (ret_val != 1)
                         {
-                            return -3;
+                            return Info.kLastErrorMakeImageError;
                         }
                         Marshal.Copy(mTempBuffer, frameBuffer, 0, bmpLen);
                         
@@ -1085,7 +1084,7 @@ namespace FootageVideoConverter
                         }
                         break;
                     }
-                    else if (ret_val == -3 || ret_val == -2)
+                    else if (ret_val == Info.kLastErrorMakeImageError || ret_val == Info.kLastErrorDecodeError)
                     {
                         continue;
                     }

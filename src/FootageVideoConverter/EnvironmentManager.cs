@@ -79,13 +79,13 @@ namespace FootageVideoConverter
         {
 
             // Invariant culture keeps '/' and ':' literal whatever the user's locale.
-            return inputValue.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            return inputValue.ToString(Global.SDK_DATE_TIME_FORMAT, CultureInfo.InvariantCulture);
         }
 
         public static string ConvertDateTimeToRECSDKDateTimeString(DateTime inputValue)
         {
 
-            return inputValue.ToString("HH:mm:ss dd/MM/yyyy", CultureInfo.InvariantCulture);
+            return inputValue.ToString(Global.REC_SDK_DATE_TIME_FORMAT, CultureInfo.InvariantCulture);
         }
 
 

@@ -124,7 +124,7 @@ namespace FootageVideoConverter
         {
             this.setState(Info.SysState.idle);
             mRecDllWrapper.removeAllDrive();
-            this.setLastError((int)RecDllWrapper.DLL_ERR.ok);
+            this.setLastError(RecDllWrapper.DLL_ERR.ok);
         }
         private void setState(Info.SysState state)
         {
@@ -215,7 +215,7 @@ namespace FootageVideoConverter
         {
             if (mInfo.mState != Info.SysState.inputReady)
             {
-                this.setLastError((int)RecDllWrapper.DLL_ERR.state_err);
+                this.setLastError(RecDllWrapper.DLL_ERR.state_err);
                 return false;
             }
 
@@ -224,13 +224,13 @@ namespace FootageVideoConverter
             int ret_val = mRecDllWrapper.PlayByTimeWithNoSpeed("", EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(mInfo.mBeginTime), EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(mInfo.mEndTime.AddMinutes(1)), UInt16.MaxValue);
             if (ret_val != RecDllWrapper.DLL_ERR.ok)
             {
-                this.setLastError((int)RecDllWrapper.DLL_ERR.start_not_called);
+                this.setLastError(RecDllWrapper.DLL_ERR.start_not_called);
                 return false;
             }
             ret_val = mRecDllWrapper.startPlayback();
             if (ret_val != RecDllWrapper.DLL_ERR.ok)
             {
-                this.setLastError((int)RecDllWrapper.DLL_ERR.playback_not_started);
+                this.setLastError(RecDllWrapper.DLL_ERR.playback_not_started);
                 return false;
             }
             this.setState(Info.SysState.previewing);
@@ -293,7 +293,7 @@ namespace FootageVideoConverter
             if (mInfo.mState != Info.SysState.previewing
                 && mInfo.mState != Info.SysState.complete)
             {
-                this.setLastError((int)RecDllWrapper.DLL_ERR.state_err);
+                this.setLastError(RecDllWrapper.DLL_ERR.state_err);
                 return false;
             }
             mInfo.mMaxFileSizeInMB = maxFileSizeInMB;
@@ -302,7 +302,7 @@ namespace FootageVideoConverter
             if (mInfo.mBeginTime.Equals(DateTime.MinValue)
                 || mInfo.mEndTime.Equals(DateTime.MinValue))
             {
-                setLastError((int)RecDllWrapper.DLL_ERR.invalid_param);
+                setLastError(RecDllWrapper.DLL_ERR.invalid_param);
                 return false;
             }
             mOnConvertProgress = onConvertProgress;
@@ -355,10 +355,8 @@ namespace FootageVideoConverter
         }
         private String prepareOuth264FileName(String camName, int camNum)
         {
-            String outFileName = "";
             // The camera name is not used; channel 0 gives "01.H264".
-            outFileName = String.Format("{0:00}.H264", (camNum + 1), camName);
-            return outFileName;
+            return String.Format("{0:00}.H264", (camNum + 1), camName);
         }
         private String prepareOutFileName(String camName, int camNum,int parts)
         {
@@ -522,8 +520,7 @@ namespace FootageVideoConverter
                     {
                         return Info.kLastErrorUnknownResolution;
                     }
-                    VideoDecoder.SvcWrapper svcV2 = null;
-                    svcV2 = this.mSvcWrappers[id];
+                    VideoDecoder.SvcWrapper svcV2 = this.mSvcWrappers[id];
                     if (svcV2 == null)
                     {
                         svcV2 = this.mSvcWrappers[id] = new VideoDecoder.SvcWrapper();
@@ -550,11 +547,10 @@ namespace FootageVideoConverter
                     {
                         retB = RecDllWrapper.mode2Res(dimenDecoded, ref resX, ref resY);
                     }
-                    GarraRexDecoderVideoDll teledec2 = null;
-                    teledec2 = this.mGarraRexDecoderVideoDll[id];
+                    GarraRexDecoderVideoDll teledec2 = this.mGarraRexDecoderVideoDll[id];
                     if (teledec2 == null)
                     {
-                        teledec2 = this.mGarraRexDecoderVideoDll[id] = new GarraRexDecoderVideoDll((UInt16)id);
+                        teledec2 = this.mGarraRexDecoderVideoDll[id] = new GarraRexDecoderVideoDll(id);
                     }
                     if (isDirectWriteMode == true)
                     {
@@ -628,7 +624,7 @@ namespace FootageVideoConverter
                         // Direct-write conversion never reaches this branch, so here
                         // isDirectWriteMode is true only for preview. Preview passes
                         // kSMACMConvertFormat, so both choices give the same format in that case.
-                        ret_val = teledec2.GetVideo((long)(IntPtr)mTempBuffer, ref w, ref h, frameBuffer.Length, ref bmpLen, false, (isDirectWriteMode == true) ? outputVideoFormatForH264 : kSMACMConvertFormat);
+                        ret_val = teledec2.GetVideo((long)mTempBuffer, ref w, ref h, frameBuffer.Length, ref bmpLen, false, (isDirectWriteMode == true) ? outputVideoFormatForH264 : kSMACMConvertFormat);
                         if (ret_val != 1)
                         {
                             return Info.kLastErrorMakeImageError;
@@ -712,15 +708,14 @@ namespace FootageVideoConverter
                 this.mInfo.mResultIsUserTerminate = false;
                 this.isFastForwarded = false;
                 mRecDllWrapper.GetVersion();
-                int ret_val = 0;
                 // Start and end are truncated to the minute. The end is passed one minute later so
                 // the whole last minute is read, and getOneFrame cuts off frames at mEndTime
                 // itself.
-                ret_val = mRecDllWrapper.PlayByTimeWithNoSpeed("", EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(mInfo.mBeginTime), EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(mInfo.mEndTime.AddMinutes(1)), camBit);
+                int ret_val = mRecDllWrapper.PlayByTimeWithNoSpeed("", EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(mInfo.mBeginTime), EnvironmentManager.ConvertDateTimeToRECSDKDateTimeString(mInfo.mEndTime.AddMinutes(1)), camBit);
 
                 if (ret_val != RecDllWrapper.DLL_ERR.ok)
                 {
-                    this.setLastError((int)RecDllWrapper.DLL_ERR.start_not_called);
+                    this.setLastError(RecDllWrapper.DLL_ERR.start_not_called);
                     // If playback cannot be requested for this camera, that camera is skipped. A
                     // failure in startPlayback instead ends the conversion with that error.
                     continue;
@@ -728,10 +723,10 @@ namespace FootageVideoConverter
                 ret_val = mRecDllWrapper.startPlayback();
                 if (ret_val != RecDllWrapper.DLL_ERR.ok)
                 {
-                    this.setLastError((int)RecDllWrapper.DLL_ERR.playback_not_started);
+                    this.setLastError(RecDllWrapper.DLL_ERR.playback_not_started);
                     break;
                 }
-                this.setLastError((int)RecDllWrapper.DLL_ERR.ok);
+                this.setLastError(RecDllWrapper.DLL_ERR.ok);
                 int duration = (int)(mInfo.mEndTime.Subtract(mInfo.mBeginTime).TotalSeconds);
                 int frameCount = 0;
 
@@ -869,7 +864,7 @@ namespace FootageVideoConverter
                                             // The width is recomputed from the height, which is
                                             // kept. For example, 1280x1024 becomes 1820x1024 for
                                             // 16:9, and 720x576 becomes 768x576 for 4:3.
-                                            if ((double)w / (double)h != (double)16.0 / (double)9.0)// 16:9
+                                            if ((double)w / h != 16.0 / 9.0)// 16:9
                                             {
                                                 resizedWidth = (h * 16) / 9;
                                                 resizedHeight = h;
@@ -877,7 +872,7 @@ namespace FootageVideoConverter
                                         }
                                         else
                                         {
-                                            if ((double)w / (double)h != (double)4.0 / (double)3.0)// 4:3
+                                            if ((double)w / h != 4.0 / 3.0)// 4:3
                                             {
                                                 resizedWidth = (h * 4) / 3;
                                                 resizedHeight = h;
@@ -911,7 +906,7 @@ namespace FootageVideoConverter
                         {
                             if (m_outputVideoAspectRatio == VideoAspectRatio._NoChange)
                             {
-                                if (!this.drawImgInfo(frameBuffer, w, h, camName.ToString(), timestamp,(int)id, AlarmEvents, triggeredAlarmEvents, AlarmTamperEvents, triggeredAlarmTamperEvents, MotionEvents, triggeredMotionEvents, VideoLossEvents, triggeredVideoLossEvents, otherRemarks, g[gIndex], bmp[gIndex], rect[gIndex]))
+                                if (!this.drawImgInfo(frameBuffer, w, h, camName.ToString(), timestamp, id, AlarmEvents, triggeredAlarmEvents, AlarmTamperEvents, triggeredAlarmTamperEvents, MotionEvents, triggeredMotionEvents, VideoLossEvents, triggeredVideoLossEvents, otherRemarks, g[gIndex], bmp[gIndex], rect[gIndex]))
                                 {
                                     continue;
                                 }
@@ -920,7 +915,7 @@ namespace FootageVideoConverter
                             {
                                 if (m_outputVideoAspectRatio == VideoAspectRatio._16To9)
                                 {
-                                    if ((double)w / (double)h != (double)16.0 / (double)9.0)// 16:9
+                                    if ((double)w / h != 16.0 / 9.0)// 16:9
                                     {
                                         byteArrayToImage(frameBuffer, w, h, bmp[gIndex], rect[gIndex]);
                                         int resizeW = h * 16 / 9;
@@ -936,7 +931,7 @@ namespace FootageVideoConverter
                                     }
                                     else
                                     {
-                                        if (!this.drawImgInfo(frameBuffer, w, h, camName.ToString(),timestamp, (int)id, AlarmEvents, triggeredAlarmEvents, AlarmTamperEvents, triggeredAlarmTamperEvents, MotionEvents, triggeredMotionEvents, VideoLossEvents, triggeredVideoLossEvents, otherRemarks, g[gIndex], bmp[gIndex], rect[gIndex]))
+                                        if (!this.drawImgInfo(frameBuffer, w, h, camName.ToString(),timestamp, id, AlarmEvents, triggeredAlarmEvents, AlarmTamperEvents, triggeredAlarmTamperEvents, MotionEvents, triggeredMotionEvents, VideoLossEvents, triggeredVideoLossEvents, otherRemarks, g[gIndex], bmp[gIndex], rect[gIndex]))
                                         {
                                             continue;
                                         }
@@ -944,7 +939,7 @@ namespace FootageVideoConverter
                                 }
                                 else
                                 {
-                                    if ((double)w / (double)h != (double)4.0 / (double)3.0)// 4:3
+                                    if ((double)w / h != 4.0 / 3.0)// 4:3
                                     {
                                         byteArrayToImage(frameBuffer, w, h, bmp[gIndex], rect[gIndex]);
                                         int resizeW = h * 4 / 3;
@@ -960,7 +955,7 @@ namespace FootageVideoConverter
                                     }
                                     else
                                     {
-                                        if (!this.drawImgInfo(frameBuffer, w, h, camName.ToString(),timestamp, (int)id, AlarmEvents, triggeredAlarmEvents, AlarmTamperEvents, triggeredAlarmTamperEvents, MotionEvents, triggeredMotionEvents, VideoLossEvents, triggeredVideoLossEvents, otherRemarks, g[gIndex], bmp[gIndex], rect[gIndex]))
+                                        if (!this.drawImgInfo(frameBuffer, w, h, camName.ToString(),timestamp, id, AlarmEvents, triggeredAlarmEvents, AlarmTamperEvents, triggeredAlarmTamperEvents, MotionEvents, triggeredMotionEvents, VideoLossEvents, triggeredVideoLossEvents, otherRemarks, g[gIndex], bmp[gIndex], rect[gIndex]))
                                         {
                                             continue;
                                         }
@@ -1069,8 +1064,8 @@ namespace FootageVideoConverter
                                 if (convertProgress >= lastProgress)
                                 {
                                     int diffSec = (int)DateTime.Now.Subtract(startTime).TotalSeconds;
-                                    float fps = (diffSec != 0) ? ((float)(frameCount) / (float)(diffSec)) : 0;
-                                    mOnConvertProgress(convertProgress * 99 / (duration + 1), timestamp, fps, null, (int)id);
+                                    float fps = (diffSec != 0) ? ((float)frameCount / diffSec) : 0;
+                                    mOnConvertProgress(convertProgress * 99 / (duration + 1), timestamp, fps, null, id);
                                     lastProgress = convertProgress;
                                 }
                             }
@@ -1080,7 +1075,7 @@ namespace FootageVideoConverter
                     {
                         if (mOnConvertProgress != null)
                         {
-                            mOnConvertProgress(100, timestamp, 0, null, (int)id);
+                            mOnConvertProgress(100, timestamp, 0, null, id);
                         }
                         break;
                     }

@@ -208,9 +208,8 @@ namespace FootageVideoConverter
             TreeNode node = new TreeNode();
             node.Text = name;
             node.Tag = dir;
-            int type_2 = (int)type;
-            node.ImageIndex = type_2;
-            node.SelectedImageIndex = type_2;
+            node.ImageIndex = (int)type;
+            node.SelectedImageIndex = (int)type;
 
             if (hasChild)
             {

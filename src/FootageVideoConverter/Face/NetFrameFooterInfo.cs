@@ -216,7 +216,7 @@ namespace FootageVideoConverter.Face
                 // Only whole records are counted: a total of 60 with a size of 20 gives 3, and a
                 // partial record's bytes are ignored. A negative total gives a count of zero or
                 // below, and the loop then does nothing.
-                mTwo_point_count = (int)( mInfo.mTwoPointMarkTotalSize / mInfo.mTwoPointMarkSize );
+                mTwo_point_count = mInfo.mTwoPointMarkTotalSize / mInfo.mTwoPointMarkSize;
             }
             else
             {
@@ -225,7 +225,7 @@ namespace FootageVideoConverter.Face
 
             if (mInfo.mFaceInfoSize > 0)
             {
-                mFace_info_count = (int)( mInfo.mFaceInfoTotalSize / mInfo.mFaceInfoSize );
+                mFace_info_count = mInfo.mFaceInfoTotalSize / mInfo.mFaceInfoSize;
             }
             else
             {
@@ -233,7 +233,7 @@ namespace FootageVideoConverter.Face
             }
             if (mInfo.mANPRInfoSize > 0)
             {
-                mANPR_info_count = (int)(mInfo.mANPRInfoTotalSize / mInfo.mANPRInfoSize);
+                mANPR_info_count = mInfo.mANPRInfoTotalSize / mInfo.mANPRInfoSize;
             }
             else
             {
@@ -241,7 +241,7 @@ namespace FootageVideoConverter.Face
             }
 
             // 校正 4 bytes 對其
-            frame_size = (int)mInfo.mFrameSize;
+            frame_size = mInfo.mFrameSize;
             // Rounds up to a multiple of 4: 1001 becomes 1004, and 1000 stays 1000 because of the
             // outer % 4. Records start here in the order marks, faces, plates, JSON.
             int nextSize = frame_size + ( ( 4 - (frame_size % 4) ) % 4 );
@@ -255,15 +255,14 @@ namespace FootageVideoConverter.Face
                 {
                     return -4;
                 }
-                nextSize += (int)mInfo.mTwoPointMarkSize;
+                nextSize += mInfo.mTwoPointMarkSize;
 
             }
 
             // Face Information
             for ( i =0; i < mFace_info_count; ++i )
             {
-                FRAME_FOOTER_FaceInfoStruct info;
-                info = new FRAME_FOOTER_FaceInfoStruct();
+                FRAME_FOOTER_FaceInfoStruct info = new FRAME_FOOTER_FaceInfoStruct();
 
                 // The fields read below span a fixed 4 + 8 + 128 + 128 + 64 = 332 bytes whatever
                 // mFaceInfoSize says, so both that span and the declared size must fit.
@@ -293,14 +292,13 @@ namespace FootageVideoConverter.Face
                 mFace_info.Add(info);
                 // Advances by the size declared in the footer, not by the 340 used in
                 // GetFooterSize.
-                nextSize += (int)mInfo.mFaceInfoSize;
+                nextSize += mInfo.mFaceInfoSize;
             }
 
             // ANPR Information
             for (  i = 0; i < mANPR_info_count; ++i )
             {
-                FRAME_FOOTER_ANPRInfoStruct info;
-                info = new FRAME_FOOTER_ANPRInfoStruct();
+                FRAME_FOOTER_ANPRInfoStruct info = new FRAME_FOOTER_ANPRInfoStruct();
                 if ( !FitsIn(nextSize, SHORT_SIZE * 2, data_end)
                     || !FitsIn(nextSize, mInfo.mANPRInfoSize, data_end) )
                 {
@@ -321,7 +319,7 @@ namespace FootageVideoConverter.Face
                 info.mData = Encoding.Unicode.GetString(temp_data);
 
                 mANPR_info.Add(info);
-                nextSize += (int)mInfo.mANPRInfoSize;
+                nextSize += mInfo.mANPRInfoSize;
             }            
 
             // JSON data
@@ -336,7 +334,7 @@ namespace FootageVideoConverter.Face
                 mJSON_data = Encoding.UTF8.GetString(frame_buf, nextSize, mInfo.mJSONInfoSize);                
             }            
             
-            return (int)mInfo.mFrameSize;
+            return mInfo.mFrameSize;
         }
     }
 }

@@ -427,24 +427,24 @@ namespace FootageVideoConverter
                 mAvInfo = REC_DLL.RecDllWrapper.createAVInfo();
             }
 
-            IntPtr pSiteName = REC_DLL.RecDllWrapper.create_buffer(11);
+            IntPtr pCamName = REC_DLL.RecDllWrapper.create_buffer(11);
             int retLen = 0;
             // Read headers until a frame with status ok and a nonzero streamSN arrives. Frames
             // with streamSN 0 are read and then skipped. End of file ends the call at either
             // check.
             while (true)
             {
-                ret_val = this.mRecDllWrapper.getFastFrameInfoEx(this.mAvInfo, siteName, 100, pSiteName, ref retLen, ref id, ref streamSN, ref dimenDecoded, ref motionDetection, ref dataCompress, ref v, ref m, ref d, ref hh, ref mm, ref ss, ref ms, ref alarmEvents, ref triggeredAlarmEvents, ref alarmTamperEvents, ref triggeredAlarmTamperEvents, ref motionEvents, ref triggeredMotionEvents, ref videoLossEvents, ref triggeredVideoLossEvents, ref eventRemarks, ref otherRemarks, ref extraInfo1, ref extraInfo2, ref extraInfo3, ref videoFlag, ref codec, ref dataSize, ref extraInfo4, ref extraInfo5);
+                ret_val = this.mRecDllWrapper.getFastFrameInfoEx(this.mAvInfo, siteName, 100, pCamName, ref retLen, ref id, ref streamSN, ref dimenDecoded, ref motionDetection, ref dataCompress, ref v, ref m, ref d, ref hh, ref mm, ref ss, ref ms, ref alarmEvents, ref triggeredAlarmEvents, ref alarmTamperEvents, ref triggeredAlarmTamperEvents, ref motionEvents, ref triggeredMotionEvents, ref videoLossEvents, ref triggeredVideoLossEvents, ref eventRemarks, ref otherRemarks, ref extraInfo1, ref extraInfo2, ref extraInfo3, ref videoFlag, ref codec, ref dataSize, ref extraInfo4, ref extraInfo5);
                 if (ret_val == RecDllWrapper.DLL_ERR.end_of_file)
                 {
-                    REC_DLL.RecDllWrapper.delete_buffer(pSiteName);
+                    REC_DLL.RecDllWrapper.delete_buffer(pCamName);
                     return RecDllWrapper.DLL_ERR.end_of_file;
                 }
                 // id indexes every per-channel array, so it must be range-checked before any
                 // buffer is touched. A negative dataSize is rejected here as well.
                 if (id >= RecDllWrapper.MAX_RAW_CHANNEL_NUM || dataSize < 0)
                 {
-                    REC_DLL.RecDllWrapper.delete_buffer(pSiteName);
+                    REC_DLL.RecDllWrapper.delete_buffer(pCamName);
                     return Info.kLastErrorRecSDKGetFrameError;
                 }
                 // The per-channel compressed buffer only grows. A smaller frame reuses the
@@ -467,7 +467,7 @@ namespace FootageVideoConverter
                     // reads past it even if retLen is larger or negative.
                     int nameLen = Math.Max(0, Math.Min(retLen, 11));
                     byte[] strBytes = new byte[nameLen];
-                    Marshal.Copy(pSiteName, strBytes, 0, nameLen);
+                    Marshal.Copy(pCamName, strBytes, 0, nameLen);
                     camName = new StringBuilder(Encoding.UTF8.GetString(strBytes));
                     // Characters that are invalid in file names are removed from the camera name,
                     // so it can be drawn and used without breaking paths.
@@ -479,11 +479,11 @@ namespace FootageVideoConverter
                 }
                 else if (ret_val == RecDllWrapper.DLL_ERR.end_of_file)
                 {
-                    REC_DLL.RecDllWrapper.delete_buffer(pSiteName);
+                    REC_DLL.RecDllWrapper.delete_buffer(pCamName);
                     return RecDllWrapper.DLL_ERR.end_of_file;
                 }
             }
-            REC_DLL.RecDllWrapper.delete_buffer(pSiteName);
+            REC_DLL.RecDllWrapper.delete_buffer(pCamName);
 
             if (ret_val != RecDllWrapper.DLL_ERR.ok || id < 0 || id >= RecDllWrapper.MAX_RAW_CHANNEL_NUM)
             {
@@ -694,7 +694,7 @@ namespace FootageVideoConverter
                 StringBuilder siteName = new StringBuilder(50);
                 StringBuilder camName = new StringBuilder(50);
                 UInt16 id = 0;
-                VideoEncoder.VideoEncoderWrapper[] mVfws = new VideoEncoder.VideoEncoderWrapper[RecDllWrapper.MAX_RAW_CHANNEL_NUM];
+                VideoEncoder.VideoEncoderWrapper[] vfws = new VideoEncoder.VideoEncoderWrapper[RecDllWrapper.MAX_RAW_CHANNEL_NUM];
                 byte[][] aviFrame = new byte[RecDllWrapper.MAX_RAW_CHANNEL_NUM][];
                 Size[] aviFrameSize = new Size[RecDllWrapper.MAX_RAW_CHANNEL_NUM];
                 long[] aviWriteDTMs = new long[RecDllWrapper.MAX_RAW_CHANNEL_NUM];
@@ -805,7 +805,7 @@ namespace FootageVideoConverter
                         }
 
                         // save avi file
-                        VideoEncoder.VideoEncoderWrapper vfw = mVfws[id];
+                        VideoEncoder.VideoEncoderWrapper vfw = vfws[id];
                         if (vfw == null)
                         {
                             // The output folder is created once, when the first encoder is needed.
@@ -814,13 +814,13 @@ namespace FootageVideoConverter
                             // that folder already exists.
                             if (outAviDir == "")
                             {
-                                String csvTime = beginTime.ToString("yyyy-MM-dd_HH.mm");
+                                String folderTime = beginTime.ToString("yyyy-MM-dd_HH.mm");
                                 if (m_isConsole == true)
                                     outAviDir = this.prepareOutAviDir("");
                                 else
-                                    outAviDir = this.prepareOutAviDir(csvTime +"_"+ siteName.ToString());
+                                    outAviDir = this.prepareOutAviDir(folderTime +"_"+ siteName.ToString());
                             }
-                            vfw = mVfws[id] = new VideoEncoder.VideoEncoderWrapper();
+                            vfw = vfws[id] = new VideoEncoder.VideoEncoderWrapper();
                             // In direct-write mode, codec 2/4 streams are appended raw to
                             // "NN.H264" and later remuxed by ffmpeg into "NN_1" with the video
                             // extension. Existing files with those names are deleted first. For
@@ -1100,10 +1100,10 @@ namespace FootageVideoConverter
                             renameCnt[id]++;
                             outFilePath[id] = "";
 
-                            if (mVfws[id] != null)
+                            if (vfws[id] != null)
                             {
-                                mVfws[id].close();
-                                mVfws[id] = null;
+                                vfws[id].close();
+                                vfws[id] = null;
                             }
                         }
                         sizeCheckDT[id] = DateTime.Now;
@@ -1120,11 +1120,11 @@ namespace FootageVideoConverter
                 }
                 // convertedNum counts only encoders still open at the end of a pass. Parts closed
                 // earlier by splitting are not counted.
-                for (int j = 0; j < mVfws.Length; j++)
+                for (int j = 0; j < vfws.Length; j++)
                 {
-                    if (mVfws[j] != null)
+                    if (vfws[j] != null)
                     {
-                        mVfws[j].close();
+                        vfws[j].close();
                         convertedNum++;
                     }
                 }

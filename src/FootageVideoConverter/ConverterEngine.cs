@@ -15,8 +15,8 @@ namespace FootageVideoConverter
 {
     public class ConverterEngine
     {
-        private Font kOsdFont = new Font("Thaoma", 18, FontStyle.Bold);
-        private Font kOsdFontSmall = new Font("Thaoma", 10, FontStyle.Bold);
+        private Font kOsdFont = new Font("Tahoma", 18, FontStyle.Bold);
+        private Font kOsdFontSmall = new Font("Tahoma", 10, FontStyle.Bold);
         private SolidBrush kSemiTransBrush = new SolidBrush(Color.FromArgb(200, 180, 180, 180));
         private const int kSMACMConvertFormat = 3;// SmAcmConvertFormat.SmAcmConvertToAvi
         private const int kH264ConvertFormat = 0;// GarraRexH264DecoderFor3G.H264_Convert;

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the decoder \lib\GarraRex_Decoder_Dll.dll (GarraRexDecoderVideoDll, codecs 2 and 4),
+ * Stand-in for the decoder lib\GarraRex_Decoder_Dll.dll (GarraRexDecoderVideoDll, codecs 2 and 4),
  * a native Windows DLL that can't be had. Built as lib/GarraRex_Decoder_Dll.so and reached through
  * the dllmap in App.config; the decoding is handed on to libavcodec and libswscale (h264_decode.c).
  * Only the video entry points that ConverterEngine reaches are here.

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the recording library \lib\REC_SDK_Footage.dll (REC_DLL.RecDllWrapper), a native
+ * Stand-in for the recording library lib\REC_SDK_Footage.dll (REC_DLL.RecDllWrapper), a native
  * Windows DLL that can't be had. Built as lib/REC_SDK_Footage.so and reached through the dllmap
  * in App.config. Only the entry points that ConverterEngine reaches are here.
  *

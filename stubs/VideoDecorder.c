@@ -1,5 +1,5 @@
 /*
- * Stand-in for the decoder \lib\VideoDecorder.dll (VideoDecoder.SvcWrapper, codec 0), a native
+ * Stand-in for the decoder lib\VideoDecorder.dll (VideoDecoder.SvcWrapper, codec 0), a native
  * Windows DLL that can't be had. Built as lib/VideoDecorder.so and reached through the dllmap in
  * App.config; the decoding is handed on to libavcodec and libswscale (h264_decode.c).
  */

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the encoder \lib\VideoEncoder.dll (VideoEncoder.VideoEncoderWrapper), a native
+ * Stand-in for the encoder lib\VideoEncoder.dll (VideoEncoder.VideoEncoderWrapper), a native
  * Windows DLL that can't be had. Built as lib/VideoEncoder.so and reached through the dllmap in
  * App.config. The encoding is handed on to Debian's ffmpeg: the frames are piped into an ffmpeg
  * process started without a shell, which writes the AVI (MPEG-4 Part 2) or MP4 (H.264) file.

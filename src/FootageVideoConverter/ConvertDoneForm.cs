@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlTypes;
 using System.Diagnostics;
 using System.Windows.Forms;
 

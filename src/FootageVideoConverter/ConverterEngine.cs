@@ -479,7 +479,6 @@ namespace FootageVideoConverter
                 }
                 else if (ret_val == RecDllWrapper.DLL_ERR.end_of_file)
                 {
-                    REC_DLL.RecDllWrapper.delete_buffer(pCamName);
                     return RecDllWrapper.DLL_ERR.end_of_file;
                 }
             }
